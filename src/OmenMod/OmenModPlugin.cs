@@ -32,9 +32,9 @@ namespace OmenMod
         private void Start()
         {
             Instance = this;
-            using (Stream stream1 = Assembly.GetExecutingAssembly().GetManifestResourceStream("OmenMod.tepoxyomenmod"))
+            using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("OmenMod.tepoxyomenmod"))
             {
-                assetBundle = AssetBundle.LoadFromStream(stream1);
+                assetBundle = AssetBundle.LoadFromStream(stream);
             }
 
             BodyCatalog.availability.CallWhenAvailable(BodyCatalogInit);
@@ -49,14 +49,14 @@ namespace OmenMod
         }
         private static void LoadMaterialsWithReplacedShader(string shaderPath, params string[] materialPaths)
         {
-            Shader shader1 = Addressables.LoadAssetAsync<Shader>(shaderPath).WaitForCompletion();
+            Shader shader = Addressables.LoadAssetAsync<Shader>(shaderPath).WaitForCompletion();
 
             for (int i = 0; i < materialPaths.Length; i++)
             {
-                Material material1 = assetBundle.LoadAsset<Material>(materialPaths[i]);
-                material1.shader = shader1;
+                Material material = assetBundle.LoadAsset<Material>(materialPaths[i]);
+                material.shader = shader;
 
-                materialsWithRoRShader.Add(material1);
+                materialsWithRoRShader.Add(material);
             }
         }
 
