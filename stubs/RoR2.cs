@@ -12,6 +12,8 @@ namespace RoR2
         public void MakeAvailable() => onAvailable?.Invoke();
     }
 
+    public enum BodyIndex { }
+
     public static class BodyCatalog
     {
         public static ResourceAvailability availability;
@@ -25,7 +27,7 @@ namespace RoR2
         }
 
         public static GameObject FindBodyPrefab(string bodyName) => bodyPrefabs.FirstOrDefault((body) => body.name == bodyName);
-        public static int FindBodyIndex(GameObject bodyPrefab) => Array.IndexOf(bodyPrefabs, bodyPrefab);
+        public static BodyIndex FindBodyIndex(GameObject bodyPrefab) => (BodyIndex)Array.IndexOf(bodyPrefabs, bodyPrefab);
     }
 
     public class Language
